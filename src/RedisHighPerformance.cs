@@ -1,0 +1,148 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using BookSleeve;
+using ProtoBuf;
+
+namespace EHRCache
+{
+    /// <summary>
+    /// BookSleeve-based cache storing protobuf bytes; each call opens and disposes its own
+    /// connection, so no connection outlives a call.
+    /// </summary>
+    public class RedisHighPerformance : ICache
+    {
+        /// <summary>
+        /// Port and Password are stored but never passed to the connection; only ConnectionString
+        /// is used.
+        /// </summary>
+        private string ConnectionString { get; set; }
+        private int Port { get; set; }
+        private string Password { get; set; }
+
+        public RedisHighPerformance(string connectionString, int port, string password)
+        {
+            ConnectionString = connectionString;
+            Port = port;
+            Password = password;
+        }
+
+        public RedisHighPerformance(string connectionString)
+        {
+            ConnectionString = connectionString;
+        }
+
+        public object GetBy(string key)
+        {
+            using (var connection = new RedisConnection(ConnectionString))
+            {
+                connection.Open();
+                // Database 1 is fixed here and in GetBytes; the patient services also write to
+                // database 1.
+                return connection.Get(1, key, false);
+            }
+        }
+
+        public virtual void Set(int db, string key, string values)
+        {
+            using (var connection = new RedisConnection(ConnectionString))
+            {
+                connection.Open();
+                connection.Set(db, key, values);
+            }
+        }
+
+        public virtual void Set<T>(int db, string key, T values)
+        {
+            using (var connection = new RedisConnection(ConnectionString))
+            {
+                connection.Open();
+                // Values are protobuf-serialized first, so T must be a protobuf-serializable type.
+                connection.Set(db, key, Serializer(values));
+            }
+        }
+
+        public byte[] Serializer<T>(T source)
+        {
+            using (var stream = new MemoryStream())
+            {
+                ProtoBuf.Serializer.Serialize(stream, source);
+                return stream.ToArray();
+            }
+        }
+
+        public virtual void Set(int db, string key, byte[] values)
+        {
+            using (var connection = new RedisConnection(ConnectionString))
+            {
+                connection.Open();
+                connection.Set(db, key, values);
+            }
+        }
+
+        public void Save(string key, object obj)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void Delete(string key)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void CleanCache()
+        {
+            throw new NotSupportedException();
+        }
+
+        object ICache.GetBy(string key)
+        {
+            throw new NotSupportedException();
+        }
+
+        public Task<byte[]> GetBytes(string key)
+        {
+            using (var connection = new RedisConnection(ConnectionString))
+            {
+                connection.Open();
+                // The returned task completes after the connection is disposed at the end of the
+                // using block.
+                return connection.Get(1, key);
+            }
+        }
+
+        public T Get<T>(string key, int db)
+        {
+            using (var connection = new RedisConnection(ConnectionString))
+            {
+                connection.Open();
+                var bytes = connection.Get(db, key);
+                return Deserialize<T>(bytes);
+            }
+        }
+
+        private T Deserialize<T>(Task<byte[]> bytes)
+        {
+            // Result blocks until the read finishes; an exception in the read surfaces as
+            // AggregateException.
+            using (MemoryStream stream = new MemoryStream(bytes.Result))
+            {
+                return ProtoBuf.Serializer.Deserialize<T>(stream);
+            }
+        }
+        public Task<T> GetTask<T>(int db, string key)
+        {
+            // Runs the read on a pool thread and returns at once; callers wait on the task to get
+            // the value.
+            return Task<T>.Factory.StartNew(() => GetPatient<T>(db, key));
+        }
+
+        private T GetPatient<T>(int db, string key)
+        {
+            // A new instance pointing at localhost is built for every read, regardless of this
+            // instance's connection string.
+            var t = new RedisHighPerformance("localhost");
+            return t.Get<T>(key, db);
+        }
+    }
+}
