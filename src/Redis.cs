@@ -11,11 +11,11 @@ namespace EHRCache
     /// </summary>
     public class Redis : ICache
     {
-        private RedisClient Client;
+        private ServiceStack.Redis.RedisClient Client;
 
-        public Redis(string host, int port, string password) => Client = new RedisClient(host, port, password);
-        public Redis(string host, int port) => Client = new RedisClient(host, port);
-        public Redis(string host) => Client = new RedisClient(host);
+        public Redis(string host, int port, string password) => Client = new ServiceStack.Redis.RedisClient(host, port, password);
+        public Redis(string host, int port) => Client = new ServiceStack.Redis.RedisClient(host, port);
+        public Redis(string host) => Client = new ServiceStack.Redis.RedisClient(host);
 
 
         public IList<T> GetAll<T>() where T : class, new()

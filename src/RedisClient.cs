@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Threading.Tasks;
 using BookSleeve;
@@ -48,6 +49,27 @@ namespace EHRCache
                 // constructor, never a per-call one.
                 return this.Deserialize<T>(conn.Strings.Get(this.DataBase, key));
             }
+        }
+
+        /// <summary>
+        /// Writes to the constructor's default database, where GetBy and Delete look.
+        /// </summary>
+        public void Save(string key, object obj)
+        {
+            this.Set(this.DataBase, key, obj);
+        }
+
+        /// <summary>
+        /// The untyped read is not supported here; callers must use GetBy&lt;T&gt;.
+        /// </summary>
+        public object GetBy(string key)
+        {
+            throw new NotSupportedException();
+        }
+
+        public Task<byte[]> GetBytes(string key)
+        {
+            throw new NotSupportedException();
         }
 
         public void Delete(string key)
