@@ -13,8 +13,7 @@ namespace EHRCache
     public class RedisHighPerformance : ICache
     {
         /// <summary>
-        /// Port and Password are stored but never passed to the connection; only ConnectionString
-        /// is used.
+        /// ConnectionString is the host; every connection is opened with it, Port and Password.
         /// </summary>
         private string ConnectionString { get; set; }
         private int Port { get; set; }
@@ -30,11 +29,12 @@ namespace EHRCache
         public RedisHighPerformance(string connectionString)
         {
             ConnectionString = connectionString;
+            Port = 6379;
         }
 
         public object GetBy(string key)
         {
-            using (var connection = new RedisConnection(ConnectionString))
+            using (var connection = new RedisConnection(ConnectionString, Port, password: Password))
             {
                 connection.Open();
                 // Database 1 is fixed here and in GetBytes; the patient services also write to
@@ -45,7 +45,7 @@ namespace EHRCache
 
         public virtual void Set(int db, string key, string values)
         {
-            using (var connection = new RedisConnection(ConnectionString))
+            using (var connection = new RedisConnection(ConnectionString, Port, password: Password))
             {
                 connection.Open();
                 connection.Set(db, key, values);
@@ -54,7 +54,7 @@ namespace EHRCache
 
         public virtual void Set<T>(int db, string key, T values)
         {
-            using (var connection = new RedisConnection(ConnectionString))
+            using (var connection = new RedisConnection(ConnectionString, Port, password: Password))
             {
                 connection.Open();
                 // Values are protobuf-serialized first, so T must be a protobuf-serializable type.
@@ -73,7 +73,7 @@ namespace EHRCache
 
         public virtual void Set(int db, string key, byte[] values)
         {
-            using (var connection = new RedisConnection(ConnectionString))
+            using (var connection = new RedisConnection(ConnectionString, Port, password: Password))
             {
                 connection.Open();
                 connection.Set(db, key, values);
@@ -102,7 +102,7 @@ namespace EHRCache
 
         public Task<byte[]> GetBytes(string key)
         {
-            using (var connection = new RedisConnection(ConnectionString))
+            using (var connection = new RedisConnection(ConnectionString, Port, password: Password))
             {
                 connection.Open();
                 // The returned task completes after the connection is disposed at the end of the
@@ -113,7 +113,7 @@ namespace EHRCache
 
         public T Get<T>(string key, int db)
         {
-            using (var connection = new RedisConnection(ConnectionString))
+            using (var connection = new RedisConnection(ConnectionString, Port, password: Password))
             {
                 connection.Open();
                 var bytes = connection.Get(db, key);
@@ -139,10 +139,7 @@ namespace EHRCache
 
         private T GetPatient<T>(int db, string key)
         {
-            // A new instance pointing at localhost is built for every read, regardless of this
-            // instance's connection string.
-            var t = new RedisHighPerformance("localhost");
-            return t.Get<T>(key, db);
+            return Get<T>(key, db);
         }
     }
 }

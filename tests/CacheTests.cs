@@ -96,5 +96,14 @@ namespace EHRCache.Tests
             Assert.Equal(new[] { 5, 6 }, redis.Get<List<PatientDTO>>("fast-list", 2).Select(patient => patient.Id));
             Assert.Equal(new[] { 5, 6 }, (await redis.GetTask<List<PatientDTO>>(2, "fast-list")).Select(patient => patient.Id));
         }
+
+        [Fact]
+        public async Task RedisHighPerformanceReadsAndWritesThroughItsOwnPort()
+        {
+            new RedisHighPerformance("localhost").Set(1, "fast-port", new List<PatientDTO> { new PatientDTO { Id = 8 } });
+            var nothingListens = new RedisHighPerformance("localhost", 6390, null);
+            Assert.ThrowsAny<Exception>(() => nothingListens.Set(1, "fast-port", "text"));
+            await Assert.ThrowsAnyAsync<Exception>(() => nothingListens.GetTask<List<PatientDTO>>(1, "fast-port"));
+        }
     }
 }
