@@ -57,9 +57,9 @@ namespace EHRCache
         public void Delete(string key) => Client.Remove(key);
 
         /// <summary>
-        /// Deletes through the object type, so only entries stored under that type are matched.
+        /// Deletes by id, so the type T decides which stored set of objects is searched.
         /// </summary>
-        public void Delete(object id) => Client.DeleteById<object>(id);
+        public void Delete<T>(object id) => Client.DeleteById<T>(id);
 
         /// <summary>
         /// FlushAll empties the whole Redis server, not one database.

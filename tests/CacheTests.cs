@@ -53,6 +53,9 @@ namespace EHRCache.Tests
             Assert.Equal(2, redis.GetBy<PatientDTO>(2).Id);
             Assert.Equal(new[] { 1, 2 }, redis.GetAll<PatientDTO>().Select(patient => patient.Id).Order());
             Assert.Equal(new[] { 2 }, redis.GetAllBy<PatientDTO>(new List<int> { 2, 3 }).Select(patient => patient.Id));
+            redis.Delete<PatientDTO>(1);
+            Assert.Null(redis.GetBy<PatientDTO>(1));
+            Assert.Equal(new[] { 2 }, redis.GetAll<PatientDTO>().Select(patient => patient.Id));
         }
 
         [Fact]
