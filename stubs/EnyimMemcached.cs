@@ -16,7 +16,7 @@ namespace Enyim.Caching.Memcached
 {
     public enum StoreMode { Add, Set }
 
-    public enum MemcachedProtocol { Binary, Text }
+    public enum MemcachedProtocol { Text }
 }
 
 namespace Enyim.Caching.Configuration
@@ -33,8 +33,8 @@ namespace Enyim.Caching.Configuration
         public List<string> Servers { get; } = new List<string>();
         public SocketPoolConfiguration SocketPool { get; } = new SocketPoolConfiguration();
 
-        /// <summary>Only the text protocol is spoken, whichever is set.</summary>
-        public MemcachedProtocol Protocol { get; set; } = MemcachedProtocol.Text;
+        /// <summary>The text protocol, the only one spoken.</summary>
+        public MemcachedProtocol Protocol { get; set; }
 
         public void AddServer(string address) => Servers.Add(address);
     }
