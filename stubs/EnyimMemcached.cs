@@ -54,13 +54,10 @@ namespace Enyim.Caching
 
         public MemcachedClient(MemcachedClientConfiguration configuration) => _configuration = configuration;
 
-        public T Get<T>(string key) =>
-            Execute("get " + key, null, stream => ReadValues(stream, typeof(T)), new Dictionary<string, object>())
-                .TryGetValue(key, out var value) ? (T)value : default;
+        public T Get<T>(string key) => GetValues(new[] { key }, typeof(T)).TryGetValue(key, out var value) ? (T)value : default;
 
         /// <summary>Gives the keys that were found, each with the value stored under its own type.</summary>
-        public IDictionary<string, object> ExecuteGet(IEnumerable<string> keys) =>
-            Execute("get " + string.Join(" ", keys), null, stream => ReadValues(stream, typeof(object)), new Dictionary<string, object>());
+        public IDictionary<string, object> ExecuteGet(IEnumerable<string> keys) => GetValues(keys, typeof(object));
 
         public bool Store(StoreMode mode, string key, object value)
         {
@@ -99,6 +96,9 @@ namespace Enyim.Caching
                 return failed;
             }
         }
+
+        private Dictionary<string, object> GetValues(IEnumerable<string> keys, Type type) =>
+            Execute("get " + string.Join(" ", keys), null, stream => ReadValues(stream, type), new Dictionary<string, object>());
 
         private static Dictionary<string, object> ReadValues(Stream stream, Type type)
         {
