@@ -14,7 +14,7 @@ using Enyim.Caching.Memcached;
 
 namespace Enyim.Caching.Memcached
 {
-    public enum StoreMode { Add, Set }
+    public enum StoreMode { Set }
 
     public enum MemcachedProtocol { Text }
 }
@@ -62,7 +62,7 @@ namespace Enyim.Caching
         public bool Store(StoreMode mode, string key, object value)
         {
             var data = Encoding.UTF8.GetBytes(value.GetType().AssemblyQualifiedName + "\n" + JsonSerializer.Serialize(value, value.GetType()));
-            var command = (mode == StoreMode.Add ? "add " : "set ") + key + " 0 0 " + data.Length;
+            var command = "set " + key + " 0 0 " + data.Length;
             return Execute(command, data, ReadLine, null) == "STORED";
         }
 

@@ -20,6 +20,9 @@ namespace EHRCache.Tests
             CleanMemcached();
             new SavePatientService().SavePatient(DbEnum.Clinic, Patients);
             Assert.Equal(new[] { 1, 2 }, new GetPatientService().GetPatientByKey(DbEnum.Clinic).Select(patient => patient.Id));
+            // Saving again under the same key replaces the list.
+            new SavePatientService().SavePatient(DbEnum.Clinic, new List<IPatientDTO> { new PatientDTO { Id = 3 } });
+            Assert.Equal(new[] { 3 }, new GetPatientService().GetPatientByKey(DbEnum.Clinic).Select(patient => patient.Id));
         }
 
         [Fact]

@@ -32,9 +32,8 @@ namespace EHRCache.Service
         {
             try
             {
-                // Add mode stores only when the key is absent; if it already exists the list is
-                // not replaced and Store returns false, which is discarded here.
-                bool savePatients = MemCachedClient.Store(StoreMode.Add, key.ToString(), patients);
+                // Set mode stores the list whether or not the key exists, replacing an earlier one.
+                bool savePatients = MemCachedClient.Store(StoreMode.Set, key.ToString(), patients);
             }
             catch (Exception)
             {
