@@ -38,8 +38,8 @@ namespace EHRCache
             {
                 connection.Open();
                 // Database 1 is fixed here and in GetBytes; the patient services also write to
-                // database 1.
-                return connection.Get(1, key, false);
+                // database 1. The value is taken before the connection is disposed.
+                return connection.Get(1, key, false).Result;
             }
         }
 
@@ -100,14 +100,14 @@ namespace EHRCache
             throw new NotSupportedException();
         }
 
-        public Task<byte[]> GetBytes(string key)
+        public async Task<byte[]> GetBytes(string key)
         {
             using (var connection = new RedisConnection(ConnectionString, Port, password: Password))
             {
                 connection.Open();
-                // The returned task completes after the connection is disposed at the end of the
-                // using block.
-                return connection.Get(1, key);
+                // The read is awaited inside the using block, so it completes before the
+                // connection is disposed.
+                return await connection.Get(1, key);
             }
         }
 

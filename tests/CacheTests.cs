@@ -95,7 +95,7 @@ namespace EHRCache.Tests
             redis.Set(1, "fast-bytes", new byte[] { 1, 2, 3 });
             redis.Set(2, "fast-list", new List<PatientDTO> { new PatientDTO { Id = 5 }, new PatientDTO { Id = 6 } });
             Assert.Equal("text", Encoding.UTF8.GetString(await redis.GetBytes("fast-string")));
-            Assert.Equal(new byte[] { 1, 2, 3 }, await (Task<byte[]>)redis.GetBy("fast-bytes"));
+            Assert.Equal(new byte[] { 1, 2, 3 }, redis.GetBy("fast-bytes"));
             Assert.Equal(new[] { 5, 6 }, redis.Get<List<PatientDTO>>("fast-list", 2).Select(patient => patient.Id));
             Assert.Equal(new[] { 5, 6 }, (await redis.GetTask<List<PatientDTO>>(2, "fast-list")).Select(patient => patient.Id));
         }
