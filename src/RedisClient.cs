@@ -113,6 +113,8 @@ namespace EHRCache
 
         private T Deserialize<T >(Task<byte[]> bytes)
         {
+            // A missing key reads as no bytes, which gives default, as a miss does in the other caches.
+            if (bytes.Result == null) return default(T);
             using (var stream = new MemoryStream(bytes.Result))
             {
                 return ProtoBuf.Serializer.Deserialize<T>(stream);

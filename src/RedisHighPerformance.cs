@@ -125,6 +125,8 @@ namespace EHRCache
         {
             // Result blocks until the read finishes; an exception in the read surfaces as
             // AggregateException.
+            // A missing key reads as no bytes, which gives default, as a miss does in the other caches.
+            if (bytes.Result == null) return default(T);
             using (MemoryStream stream = new MemoryStream(bytes.Result))
             {
                 return ProtoBuf.Serializer.Deserialize<T>(stream);

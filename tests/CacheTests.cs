@@ -67,10 +67,9 @@ namespace EHRCache.Tests
             Assert.Equal(3, client.GetBy<PatientDTO>("client-a").Id);
             Assert.Equal(4, client.GetBy<PatientDTO>("client-b").Id);
             client.Delete("client-a");
-            // A missing key reads as no bytes, which the protobuf read refuses.
-            Assert.Throws<ArgumentNullException>(() => client.GetBy<PatientDTO>("client-a"));
+            Assert.Null(client.GetBy<PatientDTO>("client-a"));
             client.CleanCache();
-            Assert.Throws<ArgumentNullException>(() => client.GetBy<PatientDTO>("client-b"));
+            Assert.Null(client.GetBy<PatientDTO>("client-b"));
         }
 
         [Fact]
@@ -83,7 +82,7 @@ namespace EHRCache.Tests
             Assert.Equal(1, client.GetBy<PatientDTO>("client-db").Id);
             Assert.Equal(2, second.GetBy<PatientDTO>("client-db").Id);
             client.CleanCacheFrom(2);
-            Assert.Throws<ArgumentNullException>(() => second.GetBy<PatientDTO>("client-db"));
+            Assert.Null(second.GetBy<PatientDTO>("client-db"));
             Assert.Equal(1, client.GetBy<PatientDTO>("client-db").Id);
         }
 

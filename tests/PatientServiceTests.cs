@@ -46,6 +46,7 @@ namespace EHRCache.Tests
         public void GetPatientRedisServiceReadsAListFromDatabaseOne()
         {
             new RedisClient().CleanCacheFrom(1);
+            Assert.Null(new GetPatientRedisService().GetPatientByKey(DbEnum.Hospital));
             new RedisHighPerformance("localhost").Set(1, DbEnum.Hospital.ToString(), Patients.Cast<PatientDTO>().ToList());
             Assert.Equal(new[] { 1, 2 }, new GetPatientRedisService().GetPatientByKey(DbEnum.Hospital).Select(patient => patient.Id));
         }
