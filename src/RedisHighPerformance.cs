@@ -116,8 +116,7 @@ namespace EHRCache
             using (var connection = new RedisConnection(ConnectionString, Port, password: Password))
             {
                 connection.Open();
-                var bytes = connection.Get(db, key);
-                return Deserialize<T>(bytes);
+                return Deserialize<T>(connection.Get(db, key));
             }
         }
 

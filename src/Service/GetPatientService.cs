@@ -58,8 +58,7 @@ namespace EHRCache.Service
             memcachedClientConfig.SocketPool.DeadTimeout = new TimeSpan(0, 0, 20);
             memcachedClientConfig.Protocol = MemcachedProtocol.Text;
 
-            var memClient = new MemcachedClient(memcachedClientConfig);
-            return memClient;
+            return new MemcachedClient(memcachedClientConfig);
         }
     }
 }

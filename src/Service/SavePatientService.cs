@@ -33,7 +33,7 @@ namespace EHRCache.Service
             try
             {
                 // Set mode stores the list whether or not the key exists, replacing an earlier one.
-                bool savePatients = MemCachedClient.Store(StoreMode.Set, key.ToString(), patients);
+                MemCachedClient.Store(StoreMode.Set, key.ToString(), patients);
             }
             catch (Exception)
             {
@@ -55,8 +55,7 @@ namespace EHRCache.Service
             memcachedClientConfig.SocketPool.DeadTimeout = new TimeSpan(0, 0, 20);
             memcachedClientConfig.Protocol = MemcachedProtocol.Text;
 
-            var memClient = new MemcachedClient(memcachedClientConfig);
-            return memClient;
+            return new MemcachedClient(memcachedClientConfig);
         }
     }
 }
