@@ -111,7 +111,7 @@ namespace EHRCache
             }
         }
 
-        private T Deserialize<T >(Task<byte[]> bytes)
+        private T Deserialize<T>(Task<byte[]> bytes)
         {
             // A missing key reads as no bytes, which gives default, as a miss does in the other caches.
             if (bytes.Result == null) return default(T);
