@@ -13,28 +13,28 @@ namespace EHRCache
     public class RedisHighPerformance : ICache
     {
         /// <summary>
-        /// ConnectionString is the host; every connection is opened with it, Port and Password.
+        /// Every connection is opened with Host, Port and Password.
         /// </summary>
-        private string ConnectionString { get; set; }
+        private string Host { get; set; }
         private int Port { get; set; }
         private string Password { get; set; }
 
         public RedisHighPerformance(string connectionString, int port, string password)
         {
-            ConnectionString = connectionString;
+            Host = connectionString;
             Port = port;
             Password = password;
         }
 
         public RedisHighPerformance(string connectionString)
         {
-            ConnectionString = connectionString;
+            Host = connectionString;
             Port = 6379;
         }
 
         public object GetBy(string key)
         {
-            using (var connection = new RedisConnection(ConnectionString, Port, password: Password))
+            using (var connection = new RedisConnection(Host, Port, password: Password))
             {
                 connection.Open();
                 // Database 1 is fixed here and in GetBytes; the patient services also write to
@@ -45,7 +45,7 @@ namespace EHRCache
 
         public virtual void Set(int db, string key, string values)
         {
-            using (var connection = new RedisConnection(ConnectionString, Port, password: Password))
+            using (var connection = new RedisConnection(Host, Port, password: Password))
             {
                 connection.Open();
                 connection.Set(db, key, values);
@@ -54,7 +54,7 @@ namespace EHRCache
 
         public virtual void Set<T>(int db, string key, T values)
         {
-            using (var connection = new RedisConnection(ConnectionString, Port, password: Password))
+            using (var connection = new RedisConnection(Host, Port, password: Password))
             {
                 connection.Open();
                 // Values are protobuf-serialized first, so T must be a protobuf-serializable type.
@@ -73,7 +73,7 @@ namespace EHRCache
 
         public virtual void Set(int db, string key, byte[] values)
         {
-            using (var connection = new RedisConnection(ConnectionString, Port, password: Password))
+            using (var connection = new RedisConnection(Host, Port, password: Password))
             {
                 connection.Open();
                 connection.Set(db, key, values);
@@ -102,7 +102,7 @@ namespace EHRCache
 
         public async Task<byte[]> GetBytes(string key)
         {
-            using (var connection = new RedisConnection(ConnectionString, Port, password: Password))
+            using (var connection = new RedisConnection(Host, Port, password: Password))
             {
                 connection.Open();
                 // The read is awaited inside the using block, so it completes before the
@@ -113,7 +113,7 @@ namespace EHRCache
 
         public T Get<T>(string key, int db)
         {
-            using (var connection = new RedisConnection(ConnectionString, Port, password: Password))
+            using (var connection = new RedisConnection(Host, Port, password: Password))
             {
                 connection.Open();
                 return Deserialize<T>(connection.Get(db, key));
